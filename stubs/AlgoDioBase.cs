@@ -170,7 +170,7 @@ namespace AlgoDioBase
 
         public static long CalculateDriverId(int deviceId, int version, int algoTypeVersion, int algoFlavor)
         {
-            return ((long)deviceId << 24) | ((long)(version & 0xFF) << 16) | ((long)(algoTypeVersion & 0xFF) << 8) | (long)(algoFlavor & 0xFF);
+            return ((long)deviceId << 24) | ((long)(version & 0xFF) << 16) | ((long)(algoTypeVersion & 0xFF) << 8) | (algoFlavor & 0xFF);
         }
 
         public static List<int> CreateAdapterListFromAdapterString(string adapters)
