@@ -178,10 +178,7 @@ namespace AlgoMcxMx25V33F
 
             var myBoard = new Board<int, JSONobj, JSONobj>(1, jsonObj1, jsonObj2);
 
-            var output = JsonConvert.SerializeObject(myBoard);
-
-
-            return output;
+            return JsonConvert.SerializeObject(myBoard);
         }
 
         public override Queue<DriverOperation> ConstructOperationQueue(ExecutionFlowType type, int[] enabledRegions)
